@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -50,7 +49,7 @@ namespace Asterovoider
 		public Waypoint(Vector2 location)
 		{
 			this.location = location;
-			network = new NeuralNetwork(0.1f, NeuralAlgorythm.TanH);
+			network = new NeuralNetwork(0.1f, NeuralAlgorythm.Hyperbolic);
 			network.AddInput("Asteroid Proximity X");
 			network.AddInput("Asteroid Proximity Y");
 			network.AddInput("Destination Proximity X");

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Inherit;
 using System.Xml.Serialization;
 
 namespace AI.NeuralNet

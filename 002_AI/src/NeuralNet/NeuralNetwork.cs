@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework;
 using System.Xml.Serialization;
-using Inherit;
 using System.IO;
 
 namespace AI.NeuralNet
@@ -626,15 +625,15 @@ namespace AI.NeuralNet
                     nodeRec.X = currentNode;
                     if (nodes[i].Output < 0)
                     {
-                        spriteBatch.Draw(calculatingNodeImage, nodeRec, new Color((byte)((float)2550 * nodes[i].Output), 0, 0));
+                        spriteBatch.Draw(outputNodeImage, nodeRec, new Color((byte)((float)2550 * nodes[i].Output), 0, 0));
                     }
                     else if (nodes[i].Output > 0)
                     {
-                        spriteBatch.Draw(calculatingNodeImage, nodeRec, new Color(0, (byte)((float)2550 * nodes[i].Output), 0));
+                        spriteBatch.Draw(outputNodeImage, nodeRec, new Color(0, (byte)((float)2550 * nodes[i].Output), 0));
                     }
                     else
                     {
-                        spriteBatch.Draw(calculatingNodeImage, nodeRec, Color.White);
+                        spriteBatch.Draw(outputNodeImage, nodeRec, Color.White);
                     }
                     currentNode += 15;
                 }
