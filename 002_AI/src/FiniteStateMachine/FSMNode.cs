@@ -7,7 +7,7 @@ namespace AI.FiniteStateMachine
     /// Represents a single state in a FSM graph map.
     /// E.g., an AI state - think of nodes as states you want the AI to represent.
     /// </summary>
-    class FSMNode
+    public class FSMNode
     {
         /// <summary>
         /// Invokes this state in the finite state machine.
@@ -60,7 +60,7 @@ namespace AI.FiniteStateMachine
     /// <summary>
     /// A node that points directly to a state.
     /// </summary>
-    class DelegateNode : FSMNode
+    public class DelegateNode : FSMNode
     {
         /// <summary>
         /// A distinct state or AI action that will be executed when this node is invoked.

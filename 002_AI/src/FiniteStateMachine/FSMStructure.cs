@@ -9,7 +9,7 @@ namespace AI.FiniteStateMachine
     /// The finite state map is composed of FSMNodes which implement the delegate State.
     /// </summary>
     /// <typeparam name="type">The generic type is a place holder for the derived entity type.</typeparam>
-    class FSMStructure<type>
+    public class FSMStructure<type>
     {
         /// <summary>
         /// Updates the FSM progression, invoking the current State node.
