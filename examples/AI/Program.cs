@@ -44,8 +44,8 @@ namespace AIExample
                 PrintOutputs("Round " + i, network);
                 network.FeedBackAbsolute(new GameTime(), desired);
             }
-            Console.WriteLine("Highest: " + network.SingleFromMany(new string[] { "Left", "Right" }));
             PrintOutputs("Before save", network);
+            Console.WriteLine("Highest: " + network.SingleFromMany(new string[] { "Left", "Right" }));
             network.SaveNetworkToFile("example.nnw");
             PrintOutputs("After load", NeuralNetwork.LoadNetworkFromFile("example.nnw"));
         }
