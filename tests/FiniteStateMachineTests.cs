@@ -46,7 +46,14 @@ namespace Tests
                 Assert.Equal("A", Current(machine));
                 machine.TransitionTo("B");
                 Assert.Equal("B", Current(machine));
+                machine.TransitionRandom(new[] { "D" });
+                Assert.Equal("D", Current(machine));
+                machine.TransitionDecrement();
                 machine.TransitionIncrement();
+                Assert.Equal("C", Current(machine));
+                // C has no transitions, so neither call moves it.
+                machine.TransitionIncrement();
+                machine.TransitionToLast();
                 Assert.Equal("C", Current(machine));
 
                 machine.TransitionDecrement();
@@ -90,6 +97,10 @@ namespace Tests
             machine.TransitionTo("D");
             machine.TransitionTo("B");
             Assert.Equal("B", Current(machine));
+
+            FSMNode none = null;
+            Assert.True(none == null);
+            Assert.False(none != null);
         }
     }
 }

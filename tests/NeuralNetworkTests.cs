@@ -61,6 +61,11 @@ namespace Tests
             network.FeedBackAbsolute(new GameTime(), Desired("X", -1f));
             network.Update();
             Assert.Equal("Y", network.SingleFromMany(new[] { "X", "Y" }));
+            // With every output negative, the highest is still the one named.
+            network.nodes[network.OutputDictionary["X"]].Bias = -0.8f;
+            network.nodes[network.OutputDictionary["Y"]].Bias = -0.3f;
+            network.Update();
+            Assert.Equal("Y", network.SingleFromMany(new[] { "X", "Y" }));
 
             Assert.Throws<Exception>(() => network.GiveInput("D", 0f));
             Assert.Throws<Exception>(() => network.SetSelectedInputsTo(new[] { "A", "D" }, 0f));
@@ -115,6 +120,7 @@ namespace Tests
             Assert.Equal(network.GetOuput("X"), loaded.GetOuput("X"));
             Assert.Equal(network.GetOuput("Y"), loaded.GetOuput("Y"));
             Assert.NotEqual(1f, loaded.GetOuput("Y"));
+            Assert.Equal(network.nodes.ConvertAll(node => node.Index), loaded.nodes.ConvertAll(node => node.Index));
             Assert.Throws<FileNotFoundException>(() => NeuralNetwork.LoadNetworkFromFile(file));
         }
 

@@ -31,12 +31,11 @@ namespace AI.FiniteStateMachine
         public List<FSMNode> StateTransitions = new List<FSMNode>();
 
         /// <summary>
-        /// Calls Equals on a, so a null left operand throws. Callers cast to object before
-        /// comparing with null, as TransitionDecrement does.
+        /// Compares through object.Equals, so a null operand on either side gives true or false.
         /// </summary>
         public static bool operator ==(FSMNode a, FSMNode b)
         {
-            if (a.Equals(b))
+            if (Equals(a, b))
                 return true;
             else
                 return false;
@@ -48,7 +47,7 @@ namespace AI.FiniteStateMachine
         /// </summary>
         public static bool operator !=(FSMNode a, FSMNode b)
         {
-            if (a.Equals(b))
+            if (Equals(a, b))
                 return false;
             else
                 return true;

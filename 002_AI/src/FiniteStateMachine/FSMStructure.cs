@@ -170,9 +170,8 @@ namespace AI.FiniteStateMachine
         /// </summary>
         public void TransitionIncrement()
         {
-            // Throws on a state with no transitions, because index 0 is read before
-            // StackPushTransition checks the count.
-            StackPushTransition(currentState.StateTransitions[0]);
+            // On a state with no transitions this passes null, and StackPushTransition does nothing.
+            StackPushTransition(currentState.StateTransitions.FirstOrDefault());
         }
 
         /// <summary>
@@ -196,9 +195,8 @@ namespace AI.FiniteStateMachine
         /// </summary>
         public void TransitionToLast()
         {
-            // Reading index Count - 1 throws on an empty transition list before the count guard is
-            // reached.
-            StackPushTransition(currentState.StateTransitions[currentState.StateTransitions.Count - 1]);
+            // On a state with no transitions this passes null, and StackPushTransition does nothing.
+            StackPushTransition(currentState.StateTransitions.LastOrDefault());
         }
 
         /// <summary>
@@ -230,8 +228,7 @@ namespace AI.FiniteStateMachine
         }
 
         /// <summary>
-        /// Unlike StackPushTransition, this push never trims the history, so in stack mode it grows
-        /// past MaxStackSize.
+        /// Transitions from the current state to one of its transitions, picked at random.
         /// </summary>
         public void TransitionRandom()
         {
@@ -243,7 +240,11 @@ namespace AI.FiniteStateMachine
             {
                 // store the state to the stack - up to the max stack size
                 if (useStack)
+                {
                     previousStates.Push(currentState);
+                    if (previousStates.Count > maxStackSize)
+                        ClearStack(maxStackSize);
+                }
                 else
                     previousState = currentState;
                 // Next(n) returns a value in 0 to n-1, so the chosen index is always in range.
@@ -252,8 +253,8 @@ namespace AI.FiniteStateMachine
         }
 
         /// <summary>
-        /// Only the length of states is used, as the upper bound of the random index. The names in
-        /// it are never read.
+        /// Transitions from the current state to one of the named states, picked at random.
+        /// Note: each name MUST be a transition of the current state.
         /// </summary>
         public void TransitionRandom(string[] states)
         {
@@ -264,15 +265,16 @@ namespace AI.FiniteStateMachine
             {
                 // store the state to the stack - up to the max stack size
                 if (useStack)
+                {
                     previousStates.Push(currentState);
+                    if (previousStates.Count > maxStackSize)
+                        ClearStack(maxStackSize);
+                }
                 else
                     previousState = currentState;
-                // If states has more entries than the current state has transitions, the index can
-                // run past the list and throw.
                 stateIndex = r.Next(states.Length);
-                // The lookup returns the first transition with that name, so with duplicate names
-                // a different node than the indexed one may be chosen.
-                currentState = FindFunction(currentState.StateTransitions[stateIndex].StateName);
+                // The lookup returns the first transition with the picked name.
+                currentState = FindFunction(states[stateIndex]);
             }
         }
 
@@ -323,8 +325,8 @@ namespace AI.FiniteStateMachine
             // pull off the nodes we want to leave and push them to another stack
             while (count < numberToLeave)
             {
-                // Throws if numberToLeave exceeds the stack's count; StackPushTransition calls
-                // this only when the count is already larger.
+                // Throws if numberToLeave exceeds the stack's count; the transitions call this
+                // only when the count is already larger.
                 leaveNodes.Push(previousStates.Pop());
                 count++;
             }

@@ -170,10 +170,9 @@ namespace AI.NeuralNet
         /// <returns></returns>
         public string SingleFromMany(string[] manyOutputs)
         {
-            // The best value starts at 0, so an output wins only if it is strictly positive; if
-            // every output is zero or negative the first name is returned. An empty array throws
-            // on manyOutputs[0].
-            float currentBest = 0.0f;
+            // The best value starts below any output, so negative outputs are compared too. An
+            // empty array throws on manyOutputs[0].
+            float currentBest = float.MinValue;
             string highest = manyOutputs[0];
             for (int i = 0; i < manyOutputs.Length; i++)
             {
@@ -449,10 +448,8 @@ namespace AI.NeuralNet
         public static NeuralNetwork LoadNetworkFromFile()
         {
             NeuralNetwork networkToLoad;
-            FileStream fileL = File.Open("neuralNetwork.nnw", FileMode.Open);
+            using FileStream fileL = File.Open("neuralNetwork.nnw", FileMode.Open);
             XmlSerializer serializerL = new XmlSerializer(typeof(SerialNeuralNetwork));
-            // The stream is closed only on success; if Deserialize throws, the file stays open
-            // until it is finalized.
             networkToLoad = ((SerialNeuralNetwork)serializerL.Deserialize(fileL)).DeSerialize();
             fileL.Close();
 
@@ -467,7 +464,7 @@ namespace AI.NeuralNet
         public static NeuralNetwork LoadNetworkFromFile(string fileName)
         {
             NeuralNetwork networkToLoad;
-            FileStream fileL = File.Open(fileName, FileMode.Open);
+            using FileStream fileL = File.Open(fileName, FileMode.Open);
             XmlSerializer serializerL = new XmlSerializer(typeof(SerialNeuralNetwork));
             networkToLoad = ((SerialNeuralNetwork)serializerL.Deserialize(fileL)).DeSerialize();
             fileL.Close();
@@ -570,9 +567,8 @@ namespace AI.NeuralNet
                     nodeRec.X = currentNode;
                     if (nodes[i].Output < 0)
                     {
-                        // The output is negative here, so 2550 * Output is negative too; the cast
-                        // to byte sets the red channel from that value.
-                        spriteBatch.Draw(inputNodeImage, nodeRec, new Color((byte)((float)2550 * ((InputNode)nodes[i]).Output), 0, 0));
+                        // The output is negative here, so -2550 * Output sets the red channel.
+                        spriteBatch.Draw(inputNodeImage, nodeRec, new Color((byte)((float)-2550 * ((InputNode)nodes[i]).Output), 0, 0));
                     }
                     else if (nodes[i].Output > 0)
                     {
@@ -600,7 +596,7 @@ namespace AI.NeuralNet
                         nodeRec.X = currentNode;
                         if (nodes[i].Output < 0)
                         {
-                            spriteBatch.Draw(calculatingNodeImage, nodeRec, new Color((byte)((float)2550 * nodes[i].Output), 0, 0));
+                            spriteBatch.Draw(calculatingNodeImage, nodeRec, new Color((byte)((float)-2550 * nodes[i].Output), 0, 0));
                         }
                         else if (nodes[i].Output > 0)
                         {
@@ -625,7 +621,7 @@ namespace AI.NeuralNet
                     nodeRec.X = currentNode;
                     if (nodes[i].Output < 0)
                     {
-                        spriteBatch.Draw(outputNodeImage, nodeRec, new Color((byte)((float)2550 * nodes[i].Output), 0, 0));
+                        spriteBatch.Draw(outputNodeImage, nodeRec, new Color((byte)((float)-2550 * nodes[i].Output), 0, 0));
                     }
                     else if (nodes[i].Output > 0)
                     {

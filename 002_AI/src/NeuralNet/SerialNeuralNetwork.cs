@@ -150,6 +150,7 @@ namespace AI.NeuralNet
             toDeserial.BiasBase = this.biasBase;
             toDeserial.SourceNodeBias = this.sourceNodeBias;
             toDeserial.SourceNodes.Clear();
+            toDeserial.Index = this.index;
 
             return (MasterNode)toDeserial;
         }
