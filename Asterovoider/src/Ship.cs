@@ -86,7 +86,7 @@ namespace Asterovoider
 			network.GiveInput("Destination Proximity Y", destinationVector.Y);
 			network.GiveInput("Momentum X", momentum.X);
 			network.GiveInput("Momentum Y", momentum.Y);
-			network.GiveInput("Getting Closer", (float)closer);
+			network.GiveInput("Getting Closer", closer);
 			network.Update();
 			momentum.X += network.GetOuput("X Thrust");
 			momentum.Y += network.GetOuput("Y Thrust");

@@ -107,7 +107,7 @@ namespace Asterovoider
 			network.GiveInput("Destination Proximity Y", aggresorVector.Y);
 			network.GiveInput("Momentum X", momentum.X);
 			network.GiveInput("Momentum Y", momentum.Y);
-			network.GiveInput("Getting Closer", (float)closer);
+			network.GiveInput("Getting Closer", closer);
 			// While the player steers, inputs are still given and training still runs, but the
 			// outputs do not move the waypoint.
 			if (!playerInControl)

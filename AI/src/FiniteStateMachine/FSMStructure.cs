@@ -186,7 +186,7 @@ namespace AI.FiniteStateMachine
                 if (previousStates.Count > 0)
                     currentState = previousStates.Pop();
             }
-            else if ((object)previousState != null)
+            else if (previousState != null)
                 currentState = previousState;
         }
 

@@ -65,11 +65,11 @@ namespace AI.NeuralNet
                         break;
 
                     case NeuralAlgorythm.Cubic:
-                        toOutput = (float)(Math.Pow((double)toOutput, 3.0));
+                        toOutput = (float)(Math.Pow(toOutput, 3.0));
                         break;
 
                     case NeuralAlgorythm.Hyperbolic:
-                        toOutput = (float)((Math.Pow(Math.E, (double)toOutput) - Math.Pow(Math.E, (double)-toOutput)) / (Math.Pow(Math.E, (double)toOutput) + Math.Pow(Math.E, (double)-toOutput)));
+                        toOutput = (float)((Math.Pow(Math.E, toOutput) - Math.Pow(Math.E, -toOutput)) / (Math.Pow(Math.E, toOutput) + Math.Pow(Math.E, -toOutput)));
                         break;
 
                     case NeuralAlgorythm.Microfied:
@@ -79,13 +79,13 @@ namespace AI.NeuralNet
                     case NeuralAlgorythm.Logistic:
                         // The factor 100 makes the curve very steep: a raw sum of 0.05 already
                         // gives about 0.49.
-                        toOutput = (float)(1.0 / (1.0 + Math.Pow(Math.E, (double)(-toOutput * 100)))) - 0.5f;
+                        toOutput = (float)(1.0 / (1.0 + Math.Pow(Math.E, -toOutput * 100))) - 0.5f;
                         break;
 
                     case NeuralAlgorythm.LinearUncapped:
                         break;
                     case NeuralAlgorythm.MicroLogistic:
-                        toOutput = (float)(1.0 / (1.0 + Math.Pow(Math.E, (double)(-toOutput * 100)))) - 0.5f;
+                        toOutput = (float)(1.0 / (1.0 + Math.Pow(Math.E, -toOutput * 100))) - 0.5f;
                         toOutput *= 0.0001f;
                         break; 
                 }
@@ -197,7 +197,7 @@ namespace AI.NeuralNet
             toSerial.layerID = this.layerID;
             toSerial.index = this.index;
 
-            return (SerialMasterNode)toSerial;
+            return toSerial;
         }
     }
 
@@ -372,7 +372,7 @@ namespace AI.NeuralNet
             {
                 toSerial.sourceNodes.Add(node.Index);
             }
-            return (SerialMasterNode)toSerial;
+            return toSerial;
         }
     }
 

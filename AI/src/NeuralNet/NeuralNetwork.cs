@@ -568,11 +568,11 @@ namespace AI.NeuralNet
                     if (nodes[i].Output < 0)
                     {
                         // The output is negative here, so -2550 * Output sets the red channel.
-                        spriteBatch.Draw(inputNodeImage, nodeRec, new Color((byte)((float)-2550 * ((InputNode)nodes[i]).Output), 0, 0));
+                        spriteBatch.Draw(inputNodeImage, nodeRec, new Color((byte)(-2550 * nodes[i].Output), 0, 0));
                     }
                     else if (nodes[i].Output > 0)
                     {
-                        spriteBatch.Draw(inputNodeImage, nodeRec, new Color(0, (byte)((float)2550 * ((InputNode)nodes[i]).Output), 0));
+                        spriteBatch.Draw(inputNodeImage, nodeRec, new Color(0, (byte)(2550 * nodes[i].Output), 0));
                     }
                     else
                     {
@@ -596,11 +596,11 @@ namespace AI.NeuralNet
                         nodeRec.X = currentNode;
                         if (nodes[i].Output < 0)
                         {
-                            spriteBatch.Draw(calculatingNodeImage, nodeRec, new Color((byte)((float)-2550 * nodes[i].Output), 0, 0));
+                            spriteBatch.Draw(calculatingNodeImage, nodeRec, new Color((byte)(-2550 * nodes[i].Output), 0, 0));
                         }
                         else if (nodes[i].Output > 0)
                         {
-                            spriteBatch.Draw(calculatingNodeImage, nodeRec, new Color(0, (byte)((float)2550 * nodes[i].Output), 0));
+                            spriteBatch.Draw(calculatingNodeImage, nodeRec, new Color(0, (byte)(2550 * nodes[i].Output), 0));
                         }
                         else
                         {
@@ -621,11 +621,11 @@ namespace AI.NeuralNet
                     nodeRec.X = currentNode;
                     if (nodes[i].Output < 0)
                     {
-                        spriteBatch.Draw(outputNodeImage, nodeRec, new Color((byte)((float)-2550 * nodes[i].Output), 0, 0));
+                        spriteBatch.Draw(outputNodeImage, nodeRec, new Color((byte)(-2550 * nodes[i].Output), 0, 0));
                     }
                     else if (nodes[i].Output > 0)
                     {
-                        spriteBatch.Draw(outputNodeImage, nodeRec, new Color(0, (byte)((float)2550 * nodes[i].Output), 0));
+                        spriteBatch.Draw(outputNodeImage, nodeRec, new Color(0, (byte)(2550 * nodes[i].Output), 0));
                     }
                     else
                     {

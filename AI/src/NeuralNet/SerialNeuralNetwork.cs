@@ -89,7 +89,7 @@ namespace AI.NeuralNet
             MasterNode toDeserial = new MasterNode();
             toDeserial.Index = this.index;
 
-            return (MasterNode)toDeserial;
+            return toDeserial;
         }
     }
 
@@ -104,7 +104,7 @@ namespace AI.NeuralNet
             InputNode toDeserial = new InputNode();
             toDeserial.Index = this.index;
 
-            return (MasterNode)toDeserial;
+            return toDeserial;
         }
     }
 
@@ -129,7 +129,7 @@ namespace AI.NeuralNet
             toDeserial.SourceNodeBias = this.sourceNodeBias;
             toDeserial.Index = this.index;
 
-            return (MasterNode)toDeserial;
+            return toDeserial;
         }
     }
 
@@ -152,7 +152,7 @@ namespace AI.NeuralNet
             toDeserial.SourceNodes.Clear();
             toDeserial.Index = this.index;
 
-            return (MasterNode)toDeserial;
+            return toDeserial;
         }
     }
 }
