@@ -101,7 +101,6 @@ namespace Asterovoider
 			// Training target is the unit direction to the waypoint measured after the move; if
 			// the ship sits exactly on it, Normalize yields NaN.
 			Vector2 target = new Vector2((destination.location.X - location.X), (destination.location.Y - location.Y));
-			Vector2 asteroidTarget = new Vector2((nearestAsteroid.location.X / proximityVector.X), (nearestAsteroid.location.Y / proximityVector.Y));
 			target.Normalize();
 			List<DesiredOutput> desiredOutputs = new List<DesiredOutput>();
 			DesiredOutput desiredThrustX = new DesiredOutput();

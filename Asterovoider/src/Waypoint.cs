@@ -127,11 +127,9 @@ namespace Asterovoider
 			location += momentum;
 
 			Vector2 target = new Vector2();
-			Vector2 asteroidTarget = new Vector2();
 			foreach (Ship ship in avoid)
 			{
 				target += new Vector2((ship.location.X - location.X), (ship.location.Y - location.Y));
-				asteroidTarget += new Vector2((nearestAsteroid.location.X / proximityVector.X), (nearestAsteroid.location.Y / proximityVector.Y));
 			}
 
 			// Negated so the training target points away from the ships rather than toward them.
