@@ -42,17 +42,15 @@ namespace AI.FiniteStateMachine
         /// <param name="StateName">The named id for the state</param>
         public void AddState(FSMNode State, string StateName)
         {
-            // Despite its name, this flag is true when the node is already present, and in that
-            // case the add is skipped.
-            bool addState = false;
+            bool stateExists = false;
             foreach (FSMNode node in States) // check if the node is already existing
                 if (node == State)
                 {
-                    addState = true;
+                    stateExists = true;
                     break;
                 }
 
-            if (!addState)
+            if (!stateExists)
             {
                 // The name is set only on a newly added node, so adding the same node again keeps
                 // its first name.
