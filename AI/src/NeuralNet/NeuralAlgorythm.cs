@@ -1,7 +1,7 @@
 namespace AI.NeuralNet
 {
     /// <summary>
-    /// Names as they stand; this enum defines no behaviour for them.
+    /// The activation a node applies when its Output is read; MasterNode.Output defines each.
     /// </summary>
     public enum NeuralAlgorythm
     {
