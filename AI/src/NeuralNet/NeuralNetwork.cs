@@ -451,7 +451,6 @@ namespace AI.NeuralNet
             using FileStream fileL = File.Open("neuralNetwork.nnw", FileMode.Open);
             XmlSerializer serializerL = new XmlSerializer(typeof(SerialNeuralNetwork));
             networkToLoad = ((SerialNeuralNetwork)serializerL.Deserialize(fileL)).DeSerialize();
-            fileL.Close();
 
             return networkToLoad;
         }
@@ -467,7 +466,6 @@ namespace AI.NeuralNet
             using FileStream fileL = File.Open(fileName, FileMode.Open);
             XmlSerializer serializerL = new XmlSerializer(typeof(SerialNeuralNetwork));
             networkToLoad = ((SerialNeuralNetwork)serializerL.Deserialize(fileL)).DeSerialize();
-            fileL.Close();
 
             return networkToLoad;
         }
